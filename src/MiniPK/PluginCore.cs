@@ -312,7 +312,7 @@ namespace MiniPK
 
                 MyAppPath = Assembly.GetExecutingAssembly().Location.ToString();
 
-                int slash = MyAppPath.LastIndexOf('\\');
+                int slash = MyAppPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (slash > 0) MyAppPath = MyAppPath.Substring(0, slash + 1);
 
                 initWorldFilter();
@@ -2039,7 +2039,7 @@ namespace MiniPK
                 {
                     //actually get insert location
                     int _insertRow = lstMonarchs.RowCount;
-                    for (int _i = 0; _i < lstMonarchs.RowCount - 1; _i++)
+                    for (int _i = 0; _i < lstMonarchs.RowCount; _i++)
                     {
                         ListRow _c_listRow = lstMonarchs[_i];
                         if (string.CompareOrdinal(Monark.GetAttribute("n").Trim(), _c_listRow[2][0].ToString().Trim()) < 0)
@@ -2406,6 +2406,12 @@ namespace MiniPK
                 chkPlaySSound.Checked = true;
 
                 FileInfo _file = new FileInfo(MyConfigFile);
+                if (!_file.Exists)
+                {
+                    //first login, keep the defaults...
+                    return;
+                }
+
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(_file.FullName);
@@ -2816,7 +2822,7 @@ namespace MiniPK
                 {
                     DateTime SpellTimer = DateTime.Now;
                     TimeSpan MySpellInterval = SpellTimer - MySpellLastCast.SpellCastTime;
-                    if (MySpellLastCast.SpellID == MySpellBuffer.SpellID && MySpellLastCast.TargetID == MySpellBuffer.TargetID && MySpellInterval.Milliseconds < 1000)
+                    if (MySpellLastCast.SpellID == MySpellBuffer.SpellID && MySpellLastCast.TargetID == MySpellBuffer.TargetID && MySpellInterval.TotalMilliseconds < 1000)
                     {
                         MySpellBuffer.SpellID = 0;
                         return;
