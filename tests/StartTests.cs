@@ -14,14 +14,15 @@ namespace MiniPK.Tests
         }
 
         [Fact]
-        public void StartBuildsTheViewJoinsItsEventsAndFindsTheSoundsBesideTheDll()
+        public void StartBuildsTheViewJoinsItsEventsAndKeepsItsFilesBesideTheDll()
         {
-            string output = Plugin.Run("show txtMonarchURL", "show lstPlayers", "click chkFilterSpam");
+            string output = Plugin.Run("show txtMonarchURL", "show lstPlayers", "click chkFilterSpam", Plugin.Login);
 
             Assert.Contains("txtMonarchURL: text=Your Monarch URL", output);
             Assert.Contains("lstPlayers: rows=0", output);
             Assert.Contains("chat: MiniPK: Spam filter multiple chat instances of the same text.", output);
             Assert.DoesNotContain("Error in Startup", output);
+            Assert.Contains("chat: MiniPK: Loading local: " + Path.Combine(Plugin.Folder, Plugin.Me + ".xml") + "\n", output);
         }
 
         [Fact]
