@@ -43,11 +43,6 @@ namespace Decal.Adapter
         {
             if (ServerDispatch != null) ServerDispatch(this, new NetworkMessageEventArgs(message));
         }
-
-        public void RaiseClientDispatch(Message message)
-        {
-            if (ClientDispatch != null) ClientDispatch(this, new NetworkMessageEventArgs(message));
-        }
     }
 
     public class CoreManager

@@ -230,8 +230,6 @@ namespace Decal.Adapter.Wrappers
 
     public class LoginEventArgs : EventArgs
     {
-        public LoginEventArgs(int id) { Id = id; }
-        public int Id { get; private set; }
     }
 
     public class LogoffEventArgs : EventArgs
@@ -289,7 +287,7 @@ namespace Decal.Adapter.Wrappers
 
         public void RaiseLogin()
         {
-            if (Login != null) Login(this, new LoginEventArgs(Id));
+            if (Login != null) Login(this, new LoginEventArgs());
         }
 
         public void RaiseLoginComplete()
