@@ -87,7 +87,7 @@ namespace MiniPK.Tests
 
             Assert.Contains("> type /pkafk\n> click chkAFK", output);
             Assert.Contains("3D text 'PKafk' over Kestrel (" + Plugin.Me + ") shown\nchat: MiniPK:You are now in PKafk mode", output);
-            Assert.DoesNotContain("Fid   ", output);
+            Assert.DoesNotContain("AFKTARGET=Fay", output);
             Assert.DoesNotContain("AFKTARGET=Ned", output);
             Assert.Contains("command: /f AFKTARGET=Wes   TGUID=" + Plugin.Id(6) + "   MONARCH=Wid\nlogout\n> player Wes", output);
             Assert.Contains("MONARCH=Wid\n> wait", output);
