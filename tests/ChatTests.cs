@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Xunit;
 
 namespace MiniPK.Tests
@@ -121,8 +120,7 @@ namespace MiniPK.Tests
                 session.Play("click chkAutoAFK");
                 session.Play("wait 2.5");
                 if (moved) session.Play("move Kestrel 10.2 20");
-                FieldInfo lastAction = session.Plugin.GetType().GetField("AFKLastAction", BindingFlags.Instance | BindingFlags.NonPublic);
-                lastAction.SetValue(session.Plugin, DateTime.Now.AddMinutes(-11));
+                Plugin.Field(session, "AFKLastAction").SetValue(session.Plugin, DateTime.Now.AddMinutes(-11));
                 session.Play("wait 2.5");
 
                 Assert.Equal(!moved, output.ToString().Contains("chat: MiniPK:You are now in PKafk mode"));

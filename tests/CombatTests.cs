@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Reflection;
 using Xunit;
 
 namespace MiniPK.Tests
@@ -44,7 +43,7 @@ namespace MiniPK.Tests
             session.Play(Plugin.Login);
             session.Play(Kat);
             session.Play(Vuln(Plugin.Id(2), "Gelidite's Gift"));
-            foreach (object vuln in (ArrayList)session.Plugin.GetType().GetField("Vulns", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(session.Plugin))
+            foreach (object vuln in (ArrayList)Plugin.Field(session, "Vulns").GetValue(session.Plugin))
             {
                 vuln.GetType().GetField("VulnStartTimer").SetValue(vuln, DateTime.Now.AddSeconds(-238));
             }
@@ -125,7 +124,7 @@ namespace MiniPK.Tests
             string before = output.ToString();
             Assert.Equal(Plugin.Row(before, "Wes")[12], Plugin.Row(before.Substring(0, before.IndexOf("> server")), "Wes")[12]);
 
-            session.Plugin.GetType().GetField("AuthorizedJustice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(session.Plugin, true);
+            Plugin.Field(session, "AuthorizedJustice").SetValue(session.Plugin, true);
             session.Play(string.Format(attack, "Wes"));
             session.Play(string.Format(attack, "Fay"));
             session.Play("show lstPlayers");

@@ -61,9 +61,10 @@ namespace MiniPK.Tests
             Assert.True(output.IndexOf(first) < output.IndexOf(second), first + " before " + second);
         }
 
-        public static void SetField(Session session, string name, object value)
+        // A private field of the plug-in, for what a test must set itself.
+        public static FieldInfo Field(Session session, string name)
         {
-            session.Plugin.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(session.Plugin, value);
+            return session.Plugin.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
         }
 
         public static void Monarchs(params string[] entries)
