@@ -109,9 +109,9 @@ namespace MiniPK.Tests
         }
 
         [Fact]
-        public void AutoPkafkStartsAfterTenIdleMinutesUnlessIMoved()
+        public void AutoPkafkStartsAfterTenIdleMinutesUnlessIMovedOrPortalled()
         {
-            foreach (bool moved in new[] { true, false })
+            foreach (string action in new[] { "move Kestrel 10.2 20", "portal", "" })
             {
                 Plugin.Clean();
                 StringWriter output = new StringWriter();
@@ -119,11 +119,11 @@ namespace MiniPK.Tests
                 session.Play(Plugin.Login);
                 session.Play("click chkAutoAFK");
                 session.Play("wait 2.5");
-                if (moved) session.Play("move Kestrel 10.2 20");
                 Plugin.Field(session, "AFKLastAction").SetValue(session.Plugin, DateTime.Now.AddMinutes(-11));
+                session.Play(action);
                 session.Play("wait 2.5");
 
-                Assert.Equal(!moved, output.ToString().Contains("chat: MiniPK:You are now in PKafk mode"));
+                Assert.Equal(action == "", output.ToString().Contains("chat: MiniPK:You are now in PKafk mode"));
             }
         }
 

@@ -112,11 +112,13 @@ namespace MiniPK.Tests
         [Fact]
         public void JusticeRecordsAMeleeAttackByANonFriendOnlyForAuthorizedMonarchs()
         {
-            Plugin.Monarchs(Plugin.Monarch("Fid", Plugin.Id(5), "F"));
+            // My monarch is typed as a number: a name to the host, so it can't reach the ids LoginComplete checks.
+            Plugin.Monarchs(Plugin.Monarch("Fid", Plugin.Id(6), "F"));
+            File.Move(Path.Combine(Plugin.Folder, Plugin.Me + ".xml"), Path.Combine(Plugin.Folder, Plugin.Id(2) + ".xml"));
             string attack = "server 0xF74C object={0} target=Kestrel stance=0x49 animation_type=8";
             StringWriter output = new StringWriter();
             DecalHost.Session session = Plugin.Open(output);
-            foreach (string line in new[] { Plugin.Login, "player Wes 10.1 20.1 Wid Lord Wid", "player Fay 10.1 20.1 Fid Lord Fid",
+            foreach (string line in new[] { Plugin.Login + " 1343665996 High King Someone", "player Wes 10.1 20.1 Wid Lord Wid", "player Fay 10.1 20.1 Fid Lord Fid",
                 "wait 3.6", "show lstPlayers", string.Format(attack, "Wes"), "show lstPlayers" })
             {
                 session.Play(line);

@@ -300,6 +300,11 @@ namespace Decal.Adapter.Wrappers
             if (Logoff != null) Logoff(this, new LogoffEventArgs());
         }
 
+        public void RaiseChangePortalMode()
+        {
+            if (ChangePortalMode != null) ChangePortalMode(this, new ChangePortalModeEventArgs());
+        }
+
         public void RaiseChangeFellowship(int leader)
         {
             if (ChangeFellowship != null) ChangeFellowship(this, new ChangeFellowshipEventArgs(leader));

@@ -189,6 +189,9 @@ namespace DecalHost
                         Thread.Sleep(20);
                     }
                     break;
+                case "portal":
+                    me.RaiseChangePortalMode();
+                    break;
                 case "logoff":
                     me.RaiseLogoff();
                     break;
@@ -211,12 +214,12 @@ namespace DecalHost
             return character;
         }
 
-        // A name's id (a new one for a new name), or a number as it is.
+        // A name's id (a new one for a new name); a number is an id only when it is 0 or one given already.
         private int IdOf(string word)
         {
             int id;
             if (ids.TryGetValue(word, out id)) return id;
-            if (int.TryParse(word, out id)) return id;
+            if (int.TryParse(word, out id) && (id == 0 || ids.ContainsValue(id))) return id;
             ids[word] = ++lastId;
             return lastId;
         }
