@@ -36,6 +36,16 @@ namespace MiniPK.Tests
             {
                 Assert.DoesNotContain(left, log);
             }
+
+            // A log writer that fails tells of it once and logs no more.
+            StringWriter output = new StringWriter();
+            DecalHost.Session session = Plugin.Open(output);
+            session.Play(Plugin.Login);
+            ((StreamWriter)Plugin.Field(session, "LogFileWriter").GetValue(session.Plugin)).Close();
+            session.Play("click chkLogGameText");
+            session.Play(Says(4, "General", "hello all"));
+            session.Play(Says(4, "General", "hello again"));
+            Assert.Single(output.ToString().Split('\n'), line => line.StartsWith("chat: MiniPK Error in WriteLogFile:"));
         }
 
         [Fact]
@@ -93,17 +103,18 @@ namespace MiniPK.Tests
             Assert.Contains("> server 0xF7B0 event=0x1ac\nlogout", output);
             Assert.Contains("> chat 7 You hand over 1 Taper.\nlogout", output);
             Assert.Contains("AFKTARGET=Bob\"\nlogout", output);
-            Assert.EndsWith("> server 0xF7B0 event=0x1ac\n> type /pkafk\n3D text 'PKafk' over Kestrel (" + Plugin.Me + ") hidden\nchat: MiniPK:PKafk mode disabled.\neaten: /pkafk\n", output.Replace("\r", ""));
+            Assert.EndsWith("> server 0xF7B0 event=0x1ac\n> type /pkafk\n3D text 'PKafk' over Kestrel (" + Plugin.Me + ") hidden\n3D text 'PKafk' over Kestrel (" + Plugin.Me + ") disposed\nchat: MiniPK:PKafk mode disabled.\neaten: /pkafk\n", output.Replace("\r", ""));
         }
 
         [Fact]
         public void PkafkTellsRunLogoffAndAfkinfoWithThePassword()
         {
             string tell = "chat 3 <Tell:IIDString:1:Sam>Sam<\\Tell> tells you, \"";
-            string output = Plugin.Run(Plugin.Login, "click chkAFK", "click chkLogOff", "click chkAFKInfo", "edit txtAFKPassword sesame",
-                "item Kestrel Misc 1 30 Taper", "item Kestrel Misc 1 80 Platinum Scarab", "type /pkafk",
-                tell + "afkinfo\"", tell + "sesame afkinfo\"", tell + "sesame logoff\"");
+            string output = Plugin.Run(Plugin.Login, "click chkAFK", "click chkLogOff", "click chkAFKInfo",
+                "item Kestrel Misc 1 30 Taper", "item Kestrel Misc 1 80 Platinum Scarab", "type /pkafk", tell + "afkinfo\"",
+                "edit txtAFKPassword sesame", tell + "afkinfo\"", tell + "sesame afkinfo\"", tell + "sesame logoff\"");
 
+            Assert.Contains("afkinfo\"\n> edit txtAFKPassword sesame", output);
             Assert.Contains("afkinfo\"\n> " + tell + "sesame afkinfo\"\ncommand: /t Sam, Plats:80  Tapers:30", output);
             Assert.Contains("sesame logoff\"\nlogout\ncommand: /t Sam, Logging Off...", output);
         }

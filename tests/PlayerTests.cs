@@ -163,12 +163,13 @@ namespace MiniPK.Tests
         public void CalledTargetFromChatIsEatenMarkedIn3DAndClearedOnRelease()
         {
             string call = "chat 19 [Fellowship] <Tell:IIDString:1:Sam>Sam<\\Tell> says, \"TARGET=Kat   TGUID=" + Plugin.Id(8) + "   MONARCH=Kid\"";
-            string output = Plugin.Run(With(call, "click chkFilterTargets", call, "wait 2.5", "show lstPlayers", "release Kat",
+            string output = Plugin.Run(With(call, "click chkFilterTargets", call, "wait 4.5", "show lstPlayers", "release Kat",
                 "player Kat 10.2 20.2 Kid Lord Kid", "wait 2.5", "show lstPlayers"));
 
             Assert.Contains("> " + call + "\n> click", output);
             Assert.Contains("eaten: [Fellowship]", output);
-            Assert.Contains("3D VerticalArrow over Kat (" + Plugin.Id(8) + ") shown", output);
+            string arrow = "3D VerticalArrow over Kat (" + Plugin.Id(8) + ") ";
+            Assert.Contains(arrow + "hidden\n" + arrow + "disposed\n" + arrow + "shown", output);
             Assert.Equal("|100686370", Plugin.Row(output.Substring(0, output.IndexOf("> release")), "Kat")[0]);
             Assert.Equal("", Plugin.Row(output, "Kat")[0]);
         }

@@ -1535,12 +1535,16 @@ namespace MiniPK
                     }
                 }
 
+                bool MonarchLookup = AddingPlayer || Convert.ToInt32(MyRow[5][0]) != lstCharacter.Id || Convert.ToInt32(MyRow[4][0]) != lstCharacter.Values(LongValueKey.Monarch);
                 MyRow[4][0] = lstCharacter.Values(LongValueKey.Monarch);
                 MyRow[5][0] = lstCharacter.Id;
                 MyRow[6][0] = Core.WorldFilter.Distance(Core.CharacterFilter.Id, Convert.ToInt32(MyRow[5][0]), true).ToString().Trim();
-                MyRow[7][0] = "";
-                MyRow[8][0] = "";
-                MyRow[9][0] = "N";
+                if (MonarchLookup)
+                {
+                    MyRow[7][0] = "";
+                    MyRow[8][0] = "";
+                    MyRow[9][0] = "N";
+                }
                 playerMonarchName(lstCharacter, MyRow);
                 if (AddingPlayer)
                 {
@@ -1636,6 +1640,8 @@ namespace MiniPK
                     if (CalledArrowObject != null)
                     {
                         CalledArrowObject.Visible = false;
+                        CalledArrowObject.Dispose();
+                        CalledArrowObject = null;
                     }
                     if (Host.Actions.IsValidObject(intCalledTargetGUID))
                     {
@@ -2172,6 +2178,7 @@ namespace MiniPK
             catch (Exception ex)
             {
                 Host.Actions.AddChatText("MiniPK Error in WriteLogFile:" + ex.Message, 1);
+                LogFileOpen = false;
                 WriteLogFile(0, "MiniPK ERROR WriteLogFile: " + ex.Message);
             }
         }
@@ -2188,6 +2195,11 @@ namespace MiniPK
             {
                 Host.Actions.AddChatText("MiniPK Error in CloseLogFile:" + ex.Message, 1);
                 WriteLogFile(0, "MiniPK ERROR CloseLogFile: " + ex.Message);
+                // what the log file can't take is dropped, so its stream doesn't fail again when finalized...
+                if (LogFileWriter != null && LogFileWriter.BaseStream != null)
+                {
+                    GC.SuppressFinalize(LogFileWriter.BaseStream);
+                }
             }
         }
 
@@ -2957,7 +2969,7 @@ namespace MiniPK
                 }
 
                 string spellidbuffs = "2215 2067 2091 2267 2249 2061 2059 2081 2087 2323 2053 2161 2153 2151 2157 2149 2155 2159 2263 2195 2301 2245 2316 2309 2281 2243 2241";
-                if (spellidbuffs.IndexOf(e.Enchantment.SpellId.ToString().Trim(), 0) < 0)
+                if ((" " + spellidbuffs + " ").IndexOf(" " + e.Enchantment.SpellId.ToString().Trim() + " ", 0) < 0)
                 {
                     return;
                 }
@@ -3117,6 +3129,8 @@ namespace MiniPK
                 if (AFKD3DText != null)
                 {
                     AFKD3DText.Visible = false;
+                    AFKD3DText.Dispose();
+                    AFKD3DText = null;
                 }
 
                 if (!AFKFlag)
@@ -3285,7 +3299,7 @@ namespace MiniPK
                     return;
                 }
 
-                if (e.Color == 3 && AFKFlag && e.Text.IndexOf(txtAFKPassword.Text.Trim()) > -1)
+                if (e.Color == 3 && AFKFlag && txtAFKPassword.Text.Trim() != "" && e.Text.IndexOf(txtAFKPassword.Text.Trim()) > -1)
                 {
                     PKafkCommands(e.Text);
                 }

@@ -362,6 +362,11 @@ namespace Decal.Adapter.Wrappers
                 output.WriteLine("3D " + what + (value ? " shown" : " hidden"));
             }
         }
+
+        public void Dispose()
+        {
+            output.WriteLine("3D " + what + " disposed");
+        }
     }
 
     public class D3DService
