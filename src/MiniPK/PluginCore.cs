@@ -2014,10 +2014,10 @@ namespace MiniPK
         {
             try
             {
-                string MUstr = MyAppPath.Trim() + MyMonarchGUID.ToString().Trim() + ".xml";
-                Host.Actions.AddChatText("MiniPK: Loading local: " + MUstr, 1);
-                FileInfo _file = new FileInfo(MUstr);
-                if (!_file.Exists)
+                string MyFile = MyAppPath.Trim() + MyMonarchGUID.ToString().Trim() + ".xml";
+                Host.Actions.AddChatText("MiniPK: Loading local: " + MyFile, 1);
+                FileInfo file = new FileInfo(MyFile);
+                if (!file.Exists)
                 {
                     //new file...
                     MonarchListLoaded = true;
@@ -2026,7 +2026,7 @@ namespace MiniPK
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(_file.FullName);
+                doc.Load(file.FullName);
                 ParseMonarchs(doc);
             }
             catch (Exception ex)
@@ -2041,65 +2041,65 @@ namespace MiniPK
         {
             try
             {
-                foreach (XmlElement Monark in doc.DocumentElement.SelectNodes("MON"))
+                foreach (XmlElement MonarchNode in doc.DocumentElement.SelectNodes("MON"))
                 {
                     //actually get insert location
-                    int _insertRow = lstMonarchs.RowCount;
-                    for (int _i = 0; _i < lstMonarchs.RowCount; _i++)
+                    int insertRow = lstMonarchs.RowCount;
+                    for (int i = 0; i < lstMonarchs.RowCount; i++)
                     {
-                        ListRow _c_listRow = lstMonarchs[_i];
-                        if (string.CompareOrdinal(Monark.GetAttribute("n").Trim(), _c_listRow[2][0].ToString().Trim()) < 0)
+                        ListRow existingMonarchRow = lstMonarchs[i];
+                        if (string.CompareOrdinal(MonarchNode.GetAttribute("n").Trim(), existingMonarchRow[2][0].ToString().Trim()) < 0)
                         {
-                            _insertRow = _i;
+                            insertRow = i;
                             break;
                         }
                     }
 
                     //insert row alpha sorted...
-                    ListRow MonarchRow = lstMonarchs.Insert(_insertRow);
-                    MonarchRow[1][0] = Monark.GetAttribute("g");
-                    MonarchRow[2][0] = Monark.GetAttribute("n");
-                    MonarchRow[3][0] = Monark.GetAttribute("s");
+                    ListRow MonarchRow = lstMonarchs.Insert(insertRow);
+                    MonarchRow[1][0] = MonarchNode.GetAttribute("g");
+                    MonarchRow[2][0] = MonarchNode.GetAttribute("n");
+                    MonarchRow[3][0] = MonarchNode.GetAttribute("s");
                     Int32 MIDCount = 0;
-                    if (Monark.HasAttribute("c"))
+                    if (MonarchNode.HasAttribute("c"))
                     {
-                        MIDCount = Convert.ToInt32(Monark.GetAttribute("c"));
+                        MIDCount = Convert.ToInt32(MonarchNode.GetAttribute("c"));
                     }
 
-                    MonarchsToArray(Convert.ToInt32(Monark.GetAttribute("g")), Monark.GetAttribute("n").Trim(), Monark.GetAttribute("s").Trim(), MIDCount);
+                    MonarchsToArray(Convert.ToInt32(MonarchNode.GetAttribute("g")), MonarchNode.GetAttribute("n").Trim(), MonarchNode.GetAttribute("s").Trim(), MIDCount);
 
                     switch (MonarchRow[3][0].ToString().Trim())
                     {
                         case ("F"):
                             MonarchRow[0][1] = iconFMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.LawnGreen;
-                            lstMonarchs[_insertRow][2].Color = Color.LawnGreen;
+                            lstMonarchs[insertRow][1].Color = Color.LawnGreen;
+                            lstMonarchs[insertRow][2].Color = Color.LawnGreen;
                             break;
                         case ("N"):
                             MonarchRow[0][1] = iconNMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.AntiqueWhite;
-                            lstMonarchs[_insertRow][2].Color = Color.AntiqueWhite;
+                            lstMonarchs[insertRow][1].Color = Color.AntiqueWhite;
+                            lstMonarchs[insertRow][2].Color = Color.AntiqueWhite;
                             break;
                         case ("W"):
                             MonarchRow[0][1] = iconWMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.Yellow;
-                            lstMonarchs[_insertRow][2].Color = Color.Yellow;
+                            lstMonarchs[insertRow][1].Color = Color.Yellow;
+                            lstMonarchs[insertRow][2].Color = Color.Yellow;
                             break;
                         case ("K"):
                             MonarchRow[0][1] = iconKMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.Red;
-                            lstMonarchs[_insertRow][2].Color = Color.Red;
+                            lstMonarchs[insertRow][1].Color = Color.Red;
+                            lstMonarchs[insertRow][2].Color = Color.Red;
                             break;
                         case ("S"):
                             MonarchRow[0][1] = iconSMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.RoyalBlue;
-                            lstMonarchs[_insertRow][2].Color = Color.RoyalBlue;
+                            lstMonarchs[insertRow][1].Color = Color.RoyalBlue;
+                            lstMonarchs[insertRow][2].Color = Color.RoyalBlue;
                             break;
                         default:
                             MonarchRow[3][0] = "W";
                             MonarchRow[0][1] = iconWMonarch;
-                            lstMonarchs[_insertRow][1].Color = Color.Yellow;
-                            lstMonarchs[_insertRow][2].Color = Color.Yellow;
+                            lstMonarchs[insertRow][1].Color = Color.Yellow;
+                            lstMonarchs[insertRow][2].Color = Color.Yellow;
                             break;
                     }
                 }
@@ -2127,13 +2127,13 @@ namespace MiniPK
                         return;
                     }
                 }
-                Monarch Neo = new Monarch();
-                Neo.MonarchName = CheckMonarchName;
-                Neo.MonarchStatus = CheckMonarchStatus;
-                Neo.MonarchGUID = CheckMonarchGUID;
-                Neo.MonarchIDCount = CheckMonarchIDCounter;
-                Neo.MonarchIDTimer = DateTime.Now;
-                Monarchs.Add(Neo);
+                Monarch NewMonarch = new Monarch();
+                NewMonarch.MonarchName = CheckMonarchName;
+                NewMonarch.MonarchStatus = CheckMonarchStatus;
+                NewMonarch.MonarchGUID = CheckMonarchGUID;
+                NewMonarch.MonarchIDCount = CheckMonarchIDCounter;
+                NewMonarch.MonarchIDTimer = DateTime.Now;
+                Monarchs.Add(NewMonarch);
             }
             catch (Exception ex)
             {
@@ -2417,8 +2417,8 @@ namespace MiniPK
                 chkPlayFSound.Checked = true;
                 chkPlaySSound.Checked = true;
 
-                FileInfo _file = new FileInfo(MyConfigFile);
-                if (!_file.Exists)
+                FileInfo file = new FileInfo(MyConfigFile);
+                if (!file.Exists)
                 {
                     //first login, keep the defaults...
                     return;
@@ -2426,7 +2426,7 @@ namespace MiniPK
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(_file.FullName);
+                doc.Load(file.FullName);
                 foreach (XmlElement node in doc.DocumentElement.SelectNodes("OPT"))
                 {
                     switch (node.GetAttribute("n").Trim())
@@ -3371,14 +3371,14 @@ namespace MiniPK
                 int vStr = e.Text.IndexOf("VGUID=", 1);
                 if (vStr > 0)
                 {
-                    Vuln Neo = new Vuln();
-                    Neo.VulnStartTimer = DateTime.Now;
-                    Neo.VulnTargetGUID = Convert.ToInt32(e.Text.Substring(vStr + 6, 10));
+                    Vuln NewVuln = new Vuln();
+                    NewVuln.VulnStartTimer = DateTime.Now;
+                    NewVuln.VulnTargetGUID = Convert.ToInt32(e.Text.Substring(vStr + 6, 10));
                     int vNStr = e.Text.IndexOf("VNAME=", 1);
                     if (vNStr > 0)
                     {
-                        Neo.VulnSpellName = e.Text.Substring(vNStr + 6, ((e.Text.Trim().Length) - (vNStr + 7)));
-                        Vulns.Add(Neo);
+                        NewVuln.VulnSpellName = e.Text.Substring(vNStr + 6, ((e.Text.Trim().Length) - (vNStr + 7)));
+                        Vulns.Add(NewVuln);
                         ReviewVulns();
                     }
                     if (chkFilterVulns.Checked == true)
@@ -3417,15 +3417,15 @@ namespace MiniPK
                             default:
                                 return;
                         }
-                        Vuln Neo = new Vuln();
-                        Neo.VulnSpellName = spellName;
-                        Neo.VulnStartTimer = DateTime.Now;
-                        Neo.VulnTargetGUID = Host.Actions.CurrentSelection;
-                        Vulns.Add(Neo);
+                        Vuln NewVuln = new Vuln();
+                        NewVuln.VulnSpellName = spellName;
+                        NewVuln.VulnStartTimer = DateTime.Now;
+                        NewVuln.VulnTargetGUID = Host.Actions.CurrentSelection;
+                        Vulns.Add(NewVuln);
                         ReviewVulns();
                         if (intFellowLeaderGUID != 0)
                         {
-                            String MyVuln = ("VGUID=" + Neo.VulnTargetGUID.ToString("0000000000") + " VNAME=" + Neo.VulnSpellName.Trim());
+                            String MyVuln = ("VGUID=" + NewVuln.VulnTargetGUID.ToString("0000000000") + " VNAME=" + NewVuln.VulnSpellName.Trim());
                             Host.Actions.InvokeChatParser("/f " + MyVuln);
                         }
                     }
