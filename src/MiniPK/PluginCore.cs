@@ -475,9 +475,7 @@ namespace MiniPK
                             e.Message.Value<int>("flags"));
                         break;
                     case MessageTypeGameEvent:
-                        int LoggitIntVal = e.Message.Value<int>("event");
-
-                        switch (LoggitIntVal)
+                        switch (e.Message.Value<int>("event"))
                         {
                             case (MessageYourDeath):
                                 if (AFKFlag)
@@ -1068,8 +1066,7 @@ namespace MiniPK
                     }
                     else
                     {
-                        FileService FS = Core.Filter<FileService>();
-                        Spell MySpell = FS.SpellTable.GetById(LastSpellCastID);
+                        Spell MySpell = Core.Filter<FileService>().SpellTable.GetById(LastSpellCastID);
 
                         HotButtons[MyRef].SpellID = LastSpellCastID;
                         HotButtons[MyRef].ButtonIcon = MySpell.IconId | 0x06000000;
@@ -1284,7 +1281,7 @@ namespace MiniPK
 
                         if (!AddingPlayer)
                         {
-                            ListRow InsertionRow = lstPlayers.Insert(0);
+                            lstPlayers.Insert(0);
                             UpdatelstPlayers(0, e.New, true);
                         }
                     }
@@ -1368,8 +1365,7 @@ namespace MiniPK
                 //Try to log out at most every 2 seconds until logging off has started.
                 if (LoggingOff != true)
                 {
-                    DateTime CheckLogOut = DateTime.Now;
-                    TimeSpan MyLogOutTry = (CheckLogOut - LastLogOutTry);
+                    TimeSpan MyLogOutTry = (DateTime.Now - LastLogOutTry);
                     if (MyLogOutTry.TotalMilliseconds > 2000)
                     {
                         Host.Actions.Logout();
@@ -1468,8 +1464,6 @@ namespace MiniPK
             {
                 Boolean MyChange = false;
 
-                MyChange = false;
-
                 for (int i = lstPlayers.RowCount - 1; i > 0; i--)
                 {
                     ListRow aListRow = lstPlayers[i];
@@ -1557,7 +1551,7 @@ namespace MiniPK
                 switch (MyRow[9][0].ToString().Trim())
                 {
                     case ("F"):
-                        if (MyDistance < Convert.ToDouble(.3))
+                        if (MyDistance < .3)
                         {
                             lstPlayers[i][1].Color = Color.LawnGreen;
                         }
@@ -1567,7 +1561,7 @@ namespace MiniPK
                         }
                         break;
                     case ("N"):
-                        if (MyDistance < Convert.ToDouble(.3))
+                        if (MyDistance < .3)
                         {
                             lstPlayers[i][1].Color = Color.AntiqueWhite;
                         }
@@ -1577,7 +1571,7 @@ namespace MiniPK
                         }
                         break;
                     case ("W"):
-                        if (MyDistance < Convert.ToDouble(.3))
+                        if (MyDistance < .3)
                         {
                             lstPlayers[i][1].Color = Color.Yellow;
                         }
@@ -1587,7 +1581,7 @@ namespace MiniPK
                         }
                         break;
                     case ("K"):
-                        if (MyDistance < Convert.ToDouble(.3))
+                        if (MyDistance < .3)
                         {
                             lstPlayers[i][1].Color = Color.Red;
                         }
@@ -1597,7 +1591,7 @@ namespace MiniPK
                         }
                         break;
                     case ("S"):
-                        if (MyDistance < Convert.ToDouble(.3))
+                        if (MyDistance < .3)
                         {
                             lstPlayers[i][1].Color = Color.RoyalBlue;
                         }
@@ -1614,7 +1608,7 @@ namespace MiniPK
                 // log out if a hostile player comes close while AFK...
                 if (AFKFlag)
                 {
-                    if (MonarchListLoaded && MyDistance < Convert.ToDouble(.6))
+                    if (MonarchListLoaded && MyDistance < .6)
                     {
                         string MyHostileStatus = "KWN";
                         if (MyHostileStatus.IndexOf(MyRow[9][0].ToString().Trim()) > -1)
@@ -2832,8 +2826,7 @@ namespace MiniPK
 
                 if (chkBufferSpellCast.Checked)
                 {
-                    DateTime SpellTimer = DateTime.Now;
-                    TimeSpan MySpellInterval = SpellTimer - MySpellLastCast.SpellCastTime;
+                    TimeSpan MySpellInterval = DateTime.Now - MySpellLastCast.SpellCastTime;
                     if (MySpellLastCast.SpellID == MySpellBuffer.SpellID && MySpellLastCast.TargetID == MySpellBuffer.TargetID && MySpellInterval.TotalMilliseconds < 1000)
                     {
                         MySpellBuffer.SpellID = 0;
@@ -2974,8 +2967,7 @@ namespace MiniPK
                     return;
                 }
 
-                DateTime MyTimerNow = DateTime.Now;
-                TimeSpan MyBuffWarn = MyTimerNow - LastBuffSound;
+                TimeSpan MyBuffWarn = DateTime.Now - LastBuffSound;
                 if (MyBuffWarn.TotalMilliseconds < 15000)
                 {
                     return;
