@@ -1037,7 +1037,7 @@ namespace MiniPK
         }
 
         [ControlEvent("nbMiniPK", "Change")]
-        private void txtMonarchURL_Change(object sender, ControlEventArgs e)
+        private void nbMiniPK_Change(object sender, ControlEventArgs e)
         {
             AFKLastAction = DateTime.Now;
         }
